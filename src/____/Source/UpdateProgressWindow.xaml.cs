@@ -33,33 +33,50 @@ namespace AutoUpdater
 
         private async void UpdateProgressWindowLoaded(object sender, RoutedEventArgs e)
         {
-            string downDir = AppDomain.CurrentDomain.BaseDirectory + "_temp";
-            if (!Directory.Exists(downDir))
+            try
             {
-                Directory.CreateDirectory(downDir);
-            }
-
-            await DownloadUpdateFile(downDir);
-            // 下载完成后, 解压缩, 并删除下载目录
-            if (pbProgress.Value >= pbProgress.Maximum)
-            {
-                using (var archive = ZipFile.OpenRead(Path.Combine(downDir, Path.GetFileName(DownloadUrl))))
+                string downDir = AppDomain.CurrentDomain.BaseDirectory + "_temp";
+                if (!Directory.Exists(downDir))
                 {
-                    foreach (var entry in archive.Entries)
-                    {
-                        string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, entry.Name);
-                        if (File.Exists(filePath))
-                        {
-                            File.Delete(filePath);
-                        }
-                        entry.ExtractToFile(filePath);
-                    }
+                    Directory.CreateDirectory(downDir);
                 }
+
+                await DownloadUpdateFile(downDir);
+                // 下载完成后, 解压缩, 并删除下载目录
+                if (pbProgress.Value >= pbProgress.Maximum)
+                {
+                    using (var archive = ZipFile.OpenRead(Path.Combine(downDir, Path.GetFileName(DownloadUrl))))
+                    {
+                        foreach (var entry in archive.Entries)
+                        {
+                            string filePath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, entry.FullName));
+                            if (!filePath.StartsWith(AppDomain.CurrentDomain.BaseDirectory, StringComparison.OrdinalIgnoreCase))
+                            {
+                                throw new IOException("升级包中的文件路径超出程序目录: " + entry.FullName);
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                            if (entry.Name.Length == 0)
+                            {
+                                continue;  //目录项
+                            }
+                            if (File.Exists(filePath))
+                            {
+                                File.Delete(filePath);
+                            }
+                            entry.ExtractToFile(filePath);
+                        }
+                    }
     
-                Directory.Delete(downDir, true);
+                    Directory.Delete(downDir, true);
     
-                // 重启程序
-                Process.Start(new ProcessStartInfo(CallExeName));
+                    // 重启程序
+                    Process.Start(new ProcessStartInfo(CallExeName));
+                    Application.Current.Shutdown();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "升级失败");
                 Application.Current.Shutdown();
             }
 
@@ -77,7 +94,7 @@ namespace AutoUpdater
                 if (message.Content.Headers.ContentLength > 0)
                 {
                     pbProgress.Maximum = message.Content.Headers.ContentLength ?? 0;
-                    using (var fs = new FileStream(savedPath, FileMode.OpenOrCreate))
+                    using (var fs = new FileStream(savedPath, FileMode.Create))
                     {
                         using (var stream = await message.Content.ReadAsStreamAsync())//Stream
                         {
