@@ -14,7 +14,7 @@ namespace AutoUpdater
             }
 
             MainWindow mainWindow = new MainWindow();
-            mainWindow.InitlizeDataParamter(args[1], args[2], args[3], args[4], args[5]);
+            mainWindow.InitializeDataParameter(args[1], args[2], args[3], args[4], args[5]);
             App app = new App();
             app.Run(mainWindow);
         }

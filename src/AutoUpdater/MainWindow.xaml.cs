@@ -14,7 +14,7 @@ namespace AutoUpdater
             InitializeComponent();
         }
 
-        public void InitlizeDataParamter(string callExe, string oldVer, string newVer, string verDesc, string updateUrl)
+        public void InitializeDataParameter(string callExe, string oldVer, string newVer, string verDesc, string updateUrl)
         {
             exeName = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(callExe));
             downloadUrl = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(updateUrl));
